@@ -57,6 +57,11 @@ namespace NetworkApplication.Tests
         private static readonly string OutputDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
         /// <summary>
+        /// The shipped registry stand-in: eth0 has a PCI PnpInstanceID, eth1 a ROOT one.
+        /// </summary>
+        private static readonly string ShippedRegistry = Path.Combine(OutputDirectory, "registry");
+
+        /// <summary>
         /// Runs NetworkApplication.exe under mono inside the namespace, from a folder of its own
         /// whose exe.config holds the given IP and Mask; returns what it printed.
         /// </summary>
@@ -91,11 +96,6 @@ namespace NetworkApplication.Tests
                 return output;
             }
         }
-
-        /// <summary>
-        /// The shipped registry stand-in: eth0 has a PCI PnpInstanceID, eth1 a ROOT one.
-        /// </summary>
-        private static readonly string ShippedRegistry = Path.Combine(OutputDirectory, "registry");
 
         [Fact]
         public void AddsNewAddressToPciAdapterKeepingItsSettings()
