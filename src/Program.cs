@@ -82,6 +82,7 @@ namespace NetworkApplication
                             {
                                 networkinfoList.Add(networkInfo);
                             }
+                            rk.Close();
                         }
                     }
                 }
@@ -141,8 +142,7 @@ namespace NetworkApplication
                     }
                     if (ips != null && masks != null)
                     {
-                        SetIPAddress(ips, masks, gateways, dnsServers);
-                        Console.WriteLine("增加IP地址"+ip+"成功");
+                        Console.WriteLine("增加IP地址"+ip+(SetIPAddress(info.Id, ips, masks, gateways, dnsServers) ? "成功" : "失败"));
                         Thread.Sleep(5000);
                         // Stops after one adapter, so the address is added at most once per run.
                         return;//目前只处理能成功的IP
@@ -170,27 +170,28 @@ namespace NetworkApplication
         /// <summary>
         /// 设置本机网卡IP,子网掩,网关和dns
         /// </summary>
+        /// <param name="id">网卡Id，即WMI的SettingID</param>
         /// <param name="ip">IP数组，例如：string[] ip = { "1.1.1.1" }</param>  
         /// <param name="submask">子网掩码数组，例如：string[] submask = { "255.255.255.0" }</param>  
         /// <param name="getway">网关数组，例如：string[] getway = { "1.1.1.254" }</param>  
         /// <param name="dns">DNS数组，例如：string[] dns = { "6.6.6.6" }</param>
-        public static void SetIPAddress(string[] ip, string[] submask, string[] getway, string[] dns)
+        /// <returns>EnableStatic返回0或1（需重启）时为true</returns>
+        public static bool SetIPAddress(string id, string[] ip, string[] submask, string[] getway, string[] dns)
         {
             ManagementClass mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
             ManagementObjectCollection moc = mc.GetInstances();
             ManagementBaseObject inPar = null;
+            bool added = false;
             foreach (ManagementObject mo in moc)
             {
-                if ((bool)mo["IPEnabled"])
+                if ((bool)mo["IPEnabled"] && string.Equals((string)mo["SettingID"], id, StringComparison.OrdinalIgnoreCase))
                 {
                     if (ip != null && submask != null)
                     {
                         inPar = mo.GetMethodParameters("EnableStatic");
                         inPar["IPAddress"] = ip;
                         inPar["SubnetMask"] = submask;
-                        // Return codes are not checked, so a failed call still lets the caller
-                        // report success.
-                        mo.InvokeMethod("EnableStatic", inPar, null);
+                        added = (uint)mo.InvokeMethod("EnableStatic", inPar, null)["ReturnValue"] <= 1;
                     }
                     if (getway != null)
                     {
@@ -205,7 +206,11 @@ namespace NetworkApplication
                         mo.InvokeMethod("SetDNSServerSearchOrder", inPar, null);
                     }
                 }
+                mo.Dispose();
             }
+            moc.Dispose();
+            mc.Dispose();
+            return added;
         }
         /// <summary>
         /// 判断两个IP是否在同一个网段
@@ -222,12 +227,12 @@ namespace NetworkApplication
             var orip1 = ip1.Split('.');
             var orip2 = ip2.Split('.');
             var subnet = subnet1.Split('.');
-            var subnet11 = subnet1.Split('.');
+            var subnet11 = subnet2.Split('.');
 
-            //依次循环匹配每一个数组，ip先和子网掩码匹配，匹配成功的再匹配ip要判断的ip地址，如果有一个结果不一样，则二者不在同一个网段
+            //依次循环匹配每一个数组，两个ip都先和两个子网掩码匹配（即较短的掩码），再比较结果，如果有一个结果不一样，则二者不在同一个网段
             for (int i = 0; i < orip1.Length; i++)
             {
-                if ((int.Parse(orip1[i]) & int.Parse(subnet[i])) != (int.Parse(orip2[i]) & int.Parse(subnet11[i])))
+                if ((int.Parse(orip1[i]) & int.Parse(subnet[i]) & int.Parse(subnet11[i])) != (int.Parse(orip2[i]) & int.Parse(subnet[i]) & int.Parse(subnet11[i])))
                 {
                     return false;
                 }

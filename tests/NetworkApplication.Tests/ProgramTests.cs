@@ -107,6 +107,17 @@ namespace NetworkApplication.Tests
             Assert.Contains("SetGateways eth0: DefaultIPGateway=198.51.100.1", output);
             Assert.Contains("SetDNSServerSearchOrder eth0: DNSServerSearchOrder=198.51.100.53", output);
             Assert.Contains("增加IP地址203.0.113.9成功", output);
+            // eth1 is not a PCI adapter: its own set stays as it is.
+            Assert.DoesNotContain("eth1", output);
+        }
+
+        [Fact]
+        public void ReportsFailureWhenAddressIsRejected()
+        {
+            string output = Run("203.0.113.300", "255.255.255.0", ShippedRegistry);
+
+            Assert.Contains("增加IP地址203.0.113.300失败", output);
+            Assert.DoesNotContain("成功", output);
         }
 
         [Fact]
