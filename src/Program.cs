@@ -232,7 +232,8 @@ namespace NetworkApplication
             //依次循环匹配每一个数组，两个ip都先和两个子网掩码匹配（即较短的掩码），再比较结果，如果有一个结果不一样，则二者不在同一个网段
             for (int i = 0; i < orip1.Length; i++)
             {
-                if ((int.Parse(orip1[i]) & int.Parse(subnet[i]) & int.Parse(subnet11[i])) != (int.Parse(orip2[i]) & int.Parse(subnet[i]) & int.Parse(subnet11[i])))
+                int shorter = int.Parse(subnet[i]) & int.Parse(subnet11[i]);
+                if ((int.Parse(orip1[i]) & shorter) != (int.Parse(orip2[i]) & shorter))
                 {
                     return false;
                 }

@@ -58,13 +58,13 @@ namespace System.Management
             outParameters["ReturnValue"] = 0u;
             if (methodName == "EnableStatic")
             {
-                if (!((string[])inParameters["SubnetMask"]).All(IsDottedQuad))
-                {
-                    outParameters["ReturnValue"] = 66u;
-                }
                 if (!((string[])inParameters["IPAddress"]).All(IsDottedQuad))
                 {
                     outParameters["ReturnValue"] = 70u;
+                }
+                else if (!((string[])inParameters["SubnetMask"]).All(IsDottedQuad))
+                {
+                    outParameters["ReturnValue"] = 66u;
                 }
             }
             return outParameters;
