@@ -48,12 +48,12 @@ namespace NetworkApplication
                         {
                             networkInfo.IsDhcpEnabled = ips.GetIPv4Properties().IsDhcpEnabled;
                         }
-                        foreach (UnicastIPAddressInformation unicastet in ips.UnicastAddresses)
+                        foreach (UnicastIPAddressInformation unicast in ips.UnicastAddresses)
                         {
-                            if (unicastet.Address.AddressFamily == AddressFamily.InterNetwork)
+                            if (unicast.Address.AddressFamily == AddressFamily.InterNetwork)
                             {
-                                networkInfo.IPAddresses.Add(unicastet.Address.ToString());
-                                networkInfo.NetmaskAddresses.Add(unicastet.IPv4Mask.ToString());
+                                networkInfo.IPAddresses.Add(unicast.Address.ToString());
+                                networkInfo.NetmaskAddresses.Add(unicast.IPv4Mask.ToString());
                             }
                         }
                         if (ips.GatewayAddresses.Count > 0)
