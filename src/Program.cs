@@ -224,16 +224,16 @@ namespace NetworkApplication
         private static bool CheckSubnet(string ip1, string subnet1, string ip2, string subnet2)
         {
             //先把IP地址和子网掩码分离为四段，存到数组里
-            var orip1 = ip1.Split('.');
-            var orip2 = ip2.Split('.');
-            var subnet = subnet1.Split('.');
-            var subnet11 = subnet2.Split('.');
+            var ip1Parts = ip1.Split('.');
+            var ip2Parts = ip2.Split('.');
+            var subnet1Parts = subnet1.Split('.');
+            var subnet2Parts = subnet2.Split('.');
 
             //依次循环匹配每一个数组，两个ip都先和两个子网掩码匹配（即较短的掩码），再比较结果，如果有一个结果不一样，则二者不在同一个网段
-            for (int i = 0; i < orip1.Length; i++)
+            for (int i = 0; i < ip1Parts.Length; i++)
             {
-                int shorter = int.Parse(subnet[i]) & int.Parse(subnet11[i]);
-                if ((int.Parse(orip1[i]) & shorter) != (int.Parse(orip2[i]) & shorter))
+                int shorter = int.Parse(subnet1Parts[i]) & int.Parse(subnet2Parts[i]);
+                if ((int.Parse(ip1Parts[i]) & shorter) != (int.Parse(ip2Parts[i]) & shorter))
                 {
                     return false;
                 }
