@@ -247,8 +247,7 @@ namespace NetworkApplication
             long b = int.Parse(ip[1]);
             long c = int.Parse(ip[2]);
             long d = int.Parse(ip[3]);
-            long ipNum = a * 256 * 256 * 256 + b * 256 * 256 + c * 256 + d;
-            return ipNum;
+            return a * 256 * 256 * 256 + b * 256 * 256 + c * 256 + d;
         }
         /// <summary>
         /// Inclusive range check on packed addresses.
